@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.Xml;
+using System.Configuration;
 using System.Windows.Forms;
 using LeerDirectorio;
 
@@ -20,7 +21,7 @@ class AceptaWS
         string AceptaPasswordWS = "<WS_PASSWORD>";
         string institucion = "DEMO";
         string tamDoc = "";
-        string URI = "http://203.0.113.10/cgi-bin/autentia-docs2.cgi";
+        string URI = ConfigurationManager.AppSettings["urlWSDocs"];
 
         string myParameters;
         myParameters = "<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:urn='urn:wsdocs'><soapenv:Header/>";
@@ -209,7 +210,7 @@ class AceptaWS
 
     public int FirmarDocumento()
     {
-        string URI = "http://203.0.113.10/cgi-bin/autentia-docs2.cgi";
+        string URI = ConfigurationManager.AppSettings["urlWSDocs"];
         string myParameters;
 
         myParameters = "<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:urn='urn:wsdocs'>";
@@ -281,7 +282,7 @@ class AceptaWS
     {
         string AceptaUserWS = "<WS_USER>";
         string AceptaPasswordWS = "<WS_PASSWORD>";
-        string URI = "http://www.autentia.cl/cgi-bin/autentia-persona_DEC.cgi";
+        string URI = ConfigurationManager.AppSettings["urlWSPersona"];
         string myParameters;
         myParameters = "<soapenv:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:urn=\"urn:wspersona\">";
         myParameters += "<soapenv:Header/>";
