@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.Xml;
+using System.Security;
 using System.Configuration;
 using System.Windows.Forms;
 using LeerDirectorio;
@@ -30,12 +31,12 @@ class AceptaWS
         myParameters += "<Req xsi:type='urn:CAddDocsReq'>";
         myParameters += "<wsUsuario>" + AceptaUserWS + "</wsUsuario>";
         myParameters += "<wsClave>" + AceptaPasswordWS + "</wsClave>";
-        myParameters += "<NombreArchivo>" + tipodocto + "</NombreArchivo>";
+        myParameters += "<NombreArchivo>" + SecurityElement.Escape(tipodocto) + "</NombreArchivo>";
         myParameters += "<Institucion>" + institucion + "</Institucion>";
         myParameters += "<Doc xsi:type='urn:CDocUpdate'>";
         myParameters += "<Reemplazable>0</Reemplazable>";
         myParameters += "<Visible>1</Visible>";
-        myParameters += "<Descrip>" + tipodocto + "</Descrip>";
+        myParameters += "<Descrip>" + SecurityElement.Escape(tipodocto) + "</Descrip>";
         myParameters += "<CodPadre/>";
         myParameters += "<Metadata/>";
         myParameters += "<MetaTag/>";
@@ -50,7 +51,7 @@ class AceptaWS
         myParameters += "<LastY>0</LastY>";
         myParameters += "<nFirmados>0</nFirmados>";
         myParameters += "<Firmas xsi:type='urn:CFirmante'>";
-        myParameters += "<Rut>" + rutTrabajador + "</Rut>";
+        myParameters += "<Rut>" + SecurityElement.Escape(rutTrabajador) + "</Rut>";
         myParameters += "<NroAudit/>";
         myParameters += "<FechaFirma/>";
         myParameters += "<email/>";
@@ -106,17 +107,17 @@ class AceptaWS
         myParameters += "<ReqAdd xsi:type='urn:CAddDocsReq'>";
         myParameters += "<wsUsuario xsi:type='xsd:string'><WS_USER></wsUsuario>";
         myParameters += "<wsClave xsi:type='xsd:string'><WS_PASSWORD></wsClave>";
-        myParameters += "<Doc xsi:type='ns:CDocBas'>";
+        myParameters += "<Doc xsi:type='urn:CDocBas'>";
         myParameters += "<CodPais xsi:type='xsd:string'>CL</CodPais>";
         myParameters += "<Institucion xsi:type='xsd:string'>ALNORIX</Institucion>";
-        myParameters += "<CodTipo xsi:type='xsd:string'>" + tipodocto + "</CodTipo>";
-        myParameters += "<NomArchivo xsi:type='xsd:string'>" + descripcion + " " + rutTrabajador + "</NomArchivo>";
+        myParameters += "<CodTipo xsi:type='xsd:string'>" + SecurityElement.Escape(tipodocto) + "</CodTipo>";
+        myParameters += "<NomArchivo xsi:type='xsd:string'>" + SecurityElement.Escape(descripcion + " " + rutTrabajador) + "</NomArchivo>";
         myParameters += "<CodPaisCreador xsi:type='xsd:string'>CL</CodPaisCreador>";
         myParameters += "<RutCreador xsi:type='xsd:string'>11111111-1</RutCreador>";
         myParameters += "</Doc>";
         myParameters += "<Info xsi:type='urn:CDocInfo'>";
         myParameters += "<CodigoDoc xsi:type='xsd:string'></CodigoDoc>";
-        myParameters += "<Descrip xsi:type='xsd:string'>" + descripcion + "</Descrip>";
+        myParameters += "<Descrip xsi:type='xsd:string'>" + SecurityElement.Escape(descripcion) + "</Descrip>";
         myParameters += "<Metadata xsi:type='xsd:string'></Metadata>";
         myParameters += "<MetaTag xsi:type='xsd:string'></MetaTag>";
         myParameters += "<MimeType xsi:type='xsd:string'>application/pdf</MimeType>";
@@ -127,12 +128,12 @@ class AceptaWS
         myParameters += "<NomEmpresa xsi:type='xsd:string'>ALNORIX</NomEmpresa>";
         myParameters += "<RutHolding xsi:type='xsd:string'></RutHolding>";
         myParameters += "<RutEmpresa xsi:type='xsd:long'></RutEmpresa>";
-        myParameters += "<xslVista xsi:type='xsd:xsd:base64Binary'></xslVista>";
+        myParameters += "<xslVista xsi:type='xsd:base64Binary'></xslVista>";
         myParameters += "<Reserved>0</Reserved>";
         myParameters += "<LastY>0</LastY>";
         myParameters += "<nFirmados>0</nFirmados>";
         myParameters += "<Firmas xsi:type='urn:CFirmante'>";
-        myParameters += "<Rol xsi:type='xsd:string'>" + rutTrabajador + "</Rol>";
+        myParameters += "<Rol xsi:type='xsd:string'>" + SecurityElement.Escape(rutTrabajador) + "</Rol>";
         myParameters += "<CodPaisRut xsi:type='xsd:string'>CL</CodPaisRut>";
         myParameters += "<Rut xsi:type='xsd:string'></Rut>";
         myParameters += "<EstadoFirma>0</EstadoFirma>";
@@ -144,7 +145,7 @@ class AceptaWS
         if (dosfirmantespersonal)
         {
             myParameters += "<Firmas xsi:type='urn:CFirmante'>";
-            myParameters += "<Rol xsi:type='xsd:string'>" + rutJefe + "</Rol>";
+            myParameters += "<Rol xsi:type='xsd:string'>" + SecurityElement.Escape(rutJefe) + "</Rol>";
             myParameters += "<CodPaisRut xsi:type='xsd:string'>CL</CodPaisRut>";
             myParameters += "<Rut xsi:type='xsd:string'></Rut>";
             myParameters += "<EstadoFirma>0</EstadoFirma>";
@@ -260,7 +261,7 @@ class AceptaWS
             XmlDocument xmlSalida = new XmlDocument();
             xmlSalida.XmlResolver = null;
             xmlSalida.LoadXml(result);
-            string respuestaFirma = xmlSalida.GetElementsByTagName("CResultado").Item(0).InnerText;
+            string respuestaFirma = xmlSalida.GetElementsByTagName("CResultado").Item(0)?.InnerText;
 
             if (respuestaFirma != "0")
                 return 1; //Error al obtener la respuesta del servidor
@@ -292,7 +293,7 @@ class AceptaWS
         myParameters += "<wsUsuario>" + AceptaUserWS + "</wsUsuario>";
         myParameters += "<wsClave>" + AceptaPasswordWS + "</wsClave>";
         myParameters += "<Pais>CHILE</Pais>";
-        myParameters += "<Rut>" + _rutTrabajador + "</Rut>";
+        myParameters += "<Rut>" + SecurityElement.Escape(_rutTrabajador) + "</Rut>";
         myParameters += "<Institucion>ALNORIX</Institucion>";
         myParameters += "</Req>";
         myParameters += "</urn:wspersona>";

@@ -9,6 +9,7 @@ using System.Net;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml;
 
 public class ServidorWS
 {
@@ -78,7 +79,7 @@ public class ServidorWS
             return Respuesta(2, "El documento viene vacio");
         }
         List<string> firmantes = Valores(cuerpo, "Firmas")
-            .Select(firma => Valores(firma, dec ? "Rut" : "Rol").FirstOrDefault())
+            .Select(firma => Texto(Valores(firma, dec ? "Rut" : "Rol").FirstOrDefault()))
             .ToList();
         string codigo;
         do
@@ -88,17 +89,18 @@ public class ServidorWS
         while (File.Exists(Path.Combine(carpeta, codigo + ".firmas")));
         File.WriteAllBytes(Path.Combine(carpeta, codigo + ".pdf"), documento);
         File.WriteAllLines(Path.Combine(carpeta, codigo + ".firmas"), firmantes);
+        File.WriteAllText(Path.Combine(carpeta, codigo + ".descrip"), Texto(Valores(cuerpo, "Descrip").FirstOrDefault()));
         return Respuesta(0, "Documento agregado", "<CodigoDoc>" + codigo + "</CodigoDoc>");
     }
 
     private string AgregarFirma(string cuerpo)
     {
-        string archivo = Path.Combine(carpeta, Valores(cuerpo, "CodigoDoc").First() + ".firmas");
+        string archivo = Path.Combine(carpeta, Texto(Valores(cuerpo, "CodigoDoc").First()) + ".firmas");
         if (!File.Exists(archivo))
         {
             return Respuesta(3, "El documento no existe");
         }
-        string rut = Valores(cuerpo, "Rut").First();
+        string rut = Texto(Valores(cuerpo, "Rut").First());
         string[] firmantes = File.ReadAllLines(archivo);
         int i = Array.FindIndex(firmantes, linea => linea.Split(';')[0] == rut);
         if (i < 0)
@@ -109,14 +111,14 @@ public class ServidorWS
         {
             return Respuesta(5, "El rut ya firmo el documento");
         }
-        firmantes[i] += ";" + Valores(cuerpo, "NroAudit").First();
+        firmantes[i] += ";" + Texto(Valores(cuerpo, "NroAudit").First());
         File.WriteAllLines(archivo, firmantes);
         return Respuesta(0, "Firma agregada");
     }
 
     private string BuscarPersona(string cuerpo)
     {
-        string rut = Valores(cuerpo, "Rut").First();
+        string rut = Texto(Valores(cuerpo, "Rut").First());
         string[] persona = File.ReadAllLines(Path.Combine(carpeta, "personas.txt"))
             .Select(linea => linea.Split(';'))
             .FirstOrDefault(campos => campos[0] == rut);
@@ -134,6 +136,14 @@ public class ServidorWS
         return Regex.Matches(texto, "<" + etiqueta + @"(\s[^>]*)?>(.*?)</" + etiqueta + ">", RegexOptions.Singleline)
             .Cast<Match>()
             .Select(m => m.Groups[2].Value);
+    }
+
+    // El texto de un valor, leido como XML: sus entidades se resuelven y un '&' o '<' suelto es un error.
+    private static string Texto(string valor)
+    {
+        XmlDocument xml = new XmlDocument();
+        xml.LoadXml("<v>" + valor + "</v>");
+        return xml.DocumentElement.InnerText;
     }
 
     private static string Respuesta(int resultado, string glosa, string campos = "")

@@ -49,17 +49,17 @@ namespace LeerDirectorio.Tests
         }
 
         [Theory]
-        [InlineData("CONTRATO", "7654321-6", "12345678-5,7654321-6,Compartido")]
-        [InlineData("AYUDANORTE", null, "12345678-5,Compartido")]
-        [InlineData("CONTRATO", null, "12345678-5,GerenteRRHH,Compartido")]
-        public void SubirDocumentoDEC4EligeLosFirmantes(string tipodocto, string rutJefe, string firmantes)
+        [InlineData("CONTRATO", "7654321-6", "Contrato de trabajo", "12345678-5,7654321-6,Compartido")]
+        [InlineData("AYUDANORTE", null, "Contrato de trabajo", "12345678-5,Compartido")]
+        [InlineData("CONTRATO", null, "Contrato & anexo", "12345678-5,GerenteRRHH,Compartido")]
+        public void SubirDocumentoDEC4EligeLosFirmantes(string tipodocto, string rutJefe, string descripcion, string firmantes)
         {
             AceptaWS acepta = new AceptaWS
             {
                 docB64 = Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4")),
                 rutTrabajador = "12345678-5",
                 tipodocto = tipodocto,
-                descripcion = "Contrato de trabajo",
+                descripcion = descripcion,
                 rutJefe = rutJefe,
                 dosfirmantespersonal = rutJefe != null
             };
@@ -67,6 +67,7 @@ namespace LeerDirectorio.Tests
             string respuesta = acepta.SubirDocumentoDEC4(ConfigurationManager.AppSettings["urlWSAmbiente"]);
 
             Assert.Equal(firmantes, string.Join(",", File.ReadAllLines(Archivo(respuesta, ".firmas"))));
+            Assert.Equal(descripcion, File.ReadAllText(Archivo(respuesta, ".descrip")));
         }
 
         [Fact]
